@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace MP3_Rating_Friend.Tests
+{
+    public class WinampDBTests
+    {
+        private static string[] items(WinampDB winampDB)
+        {
+            string[] lines = new string[winampDB.Count];
+            for (int i = 0; i < winampDB.Count; i++)
+            {
+                lines[i] = winampDB.getTitle(i) + " | " + winampDB.getFilename(i) + " | " + winampDB.getRating(i);
+            }
+            return lines;
+        }
+
+        [Fact]
+        public void setRatingIsWrittenAndMainIdxListsTheItemsByFilename()
+        {
+            string folder = SampleLibrary.copy();
+            WinampDB winampDB = new WinampDB(folder);
+            winampDB.setRating(0, 1);
+            Assert.True(winampDB.writeWinampDatabase());
+
+            Assert.Equal(new[]
+            {
+                "Zebra Song | C:\\Music\\Zebra Song.mp3 | 1",
+                "Apple Tree | C:\\Music\\apple tree.mp3 | 5",
+                "Moonlight | C:\\Music\\Moonlight.mp3 | ",
+                "Blue Sky | C:\\Music\\Blue Sky.mp3 | 1",
+            }, items(new WinampDB(folder)));
+
+            // Main.IDX: 16 header bytes, 6 entries by position, 4 bytes, 6 entries by filename.
+            // Each list names the row's place in the other list; rows 0 and 1 are the dummies.
+            byte[] index = File.ReadAllBytes(Path.Combine(folder, "main.idx"));
+            Func<int, uint> entry = k => BitConverter.ToUInt32(index, 16 + 4 * k);
+            Assert.Equal(6, BitConverter.ToInt32(index, 8));
+            Assert.Equal(16 + 6 * 8 + 4 + 6 * 8, index.Length);
+            uint[] rowsByFilename = { 3, 5, 4, 2 }; // apple tree, Blue Sky, Moonlight, Zebra Song
+            for (int rank = 0; rank < 4; rank++)
+            {
+                uint row = rowsByFilename[rank];
+                Assert.Equal(row, entry(13 + 2 * (rank + 2) + 1));
+                Assert.Equal(entry(2 * (int)row), entry(13 + 2 * (rank + 2)));
+                Assert.Equal((uint)rank + 2, entry(2 * (int)row + 1));
+            }
+        }
+
+        [Fact]
+        public void removeAtIsWrittenAndClearEmptiesTheLibrary()
+        {
+            string folder = SampleLibrary.copy();
+            WinampDB winampDB = new WinampDB(folder);
+            winampDB.removeAt(1);
+            Assert.Equal(3, winampDB.Count);
+            winampDB.writeWinampDatabase();
+
+            Assert.Equal(new[]
+            {
+                "Zebra Song | C:\\Music\\Zebra Song.mp3 | 3",
+                "Moonlight | C:\\Music\\Moonlight.mp3 | ",
+                "Blue Sky | C:\\Music\\Blue Sky.mp3 | 1",
+            }, items(new WinampDB(folder)));
+
+            winampDB.Clear();
+            Assert.Equal(0, winampDB.Count);
+        }
+    }
+}
