@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace MP3_Rating_Friend.Tests
@@ -66,6 +67,34 @@ namespace MP3_Rating_Friend.Tests
 
             winampDB.Clear();
             Assert.Equal(0, winampDB.Count);
+        }
+
+        [Fact]
+        public void aDamagedLibraryGivesTheMessageOfItsResource()
+        {
+            string folder = SampleLibrary.copy();
+            string dat = Path.Combine(folder, "main.dat");
+            string idx = Path.Combine(folder, "main.idx");
+            byte[] data = File.ReadAllBytes(dat);
+
+            // the column record names "ratinx" instead of "rating"
+            byte[] renamed = (byte[])data.Clone();
+            renamed[Encoding.ASCII.GetString(data).IndexOf("rating") + 5] = (byte)'x';
+            File.WriteAllBytes(dat, renamed);
+            Assert.Equal("Winamp Database corrupt. No writing possible.", Assert.Throws<Exception>(() => new WinampDB(folder)).Message);
+
+            // the first field of the column record, at offset 8, gets type 2
+            byte[] type2 = (byte[])data.Clone();
+            type2[9] = 2;
+            File.WriteAllBytes(dat, type2);
+            Assert.StartsWith("File \"iTunes Music Library.xml\" could not be read.", Assert.Throws<Exception>(() => new WinampDB(folder)).Message);
+
+            // Main.IDX ends inside its third entry
+            File.WriteAllBytes(dat, data);
+            byte[] index = File.ReadAllBytes(idx);
+            Array.Resize(ref index, 16 + 2 * 8 + 4);
+            File.WriteAllBytes(idx, index);
+            Assert.StartsWith("File \"iTunes Music Library.xml\" was not written.", Assert.Throws<Exception>(() => new WinampDB(folder)).Message);
         }
     }
 }
