@@ -16,14 +16,9 @@ namespace MP3_Rating_Friend.Tests
         // a box: 32-bit size, 4-byte type, then the content
         private static byte[] box(string type, byte[] content)
         {
-            MemoryStream stream = new MemoryStream();
-            BinaryWriter writer = new BinaryWriter(stream);
             byte[] size = System.BitConverter.GetBytes(8 + content.Length);
             System.Array.Reverse(size);
-            writer.Write(size);
-            writer.Write(latin1.GetBytes(type));
-            writer.Write(content);
-            return stream.ToArray();
+            return concat(size, latin1.GetBytes(type), content);
         }
 
         private static byte[] concat(params byte[][] parts)
