@@ -147,8 +147,10 @@ namespace MP3_Rating_Friend
 
             uint temp;
 
-            BinaryWriter writerData = new BinaryWriter(File.Open(filenameWinampDB, FileMode.Create));
-            BinaryWriter writerIndicies = new BinaryWriter(File.Open(filenameWinampIndex, FileMode.Create));
+            // Main.DAT is emptied only once Main.IDX is open, so a Main.IDX that cannot be opened
+            // leaves both files as they were.
+            BinaryWriter writerData = new BinaryWriter(File.Open(filenameWinampDB, FileMode.OpenOrCreate));
+            BinaryWriter writerIndicies = null;
 
             List<IndexDBElement> indiciesByPosition = new List<IndexDBElement>();
             List<IndexDBElement> indiciesByFilename = new List<IndexDBElement>();
@@ -161,6 +163,9 @@ namespace MP3_Rating_Friend
             
             try
             {
+                writerIndicies = new BinaryWriter(File.Open(filenameWinampIndex, FileMode.Create));
+                writerData.BaseStream.SetLength(0);
+
                 // Main.IDX as written: ident, count, 4 bytes, then two lists of count entries of 8
                 // bytes each, separated by 4 zero bytes.
                 writerIndicies.Write(winampIDEdition); // NDEINDEX (Ident), 1
@@ -385,7 +390,10 @@ namespace MP3_Rating_Friend
             finally
             {
                 writerData.Close();
-                writerIndicies.Close();
+                if (writerIndicies != null)
+                {
+                    writerIndicies.Close();
+                }
             }
 
             // Reached only with success set to true, since every failure leaves by an exception.
@@ -586,7 +594,9 @@ namespace MP3_Rating_Friend
         /// <returns>Rating of media item</returns>
         public string getRating(int index)
         {
-            return this.interpRecord(matrix[index + 2][indexRating]);
+            // A row ends at its highest column present, so an unrated item's row may stop before
+            // the rating column.
+            return this.interpRecord(matrix[index + 2].Count > indexRating ? matrix[index + 2][indexRating] : null);
         }
 
         /// <summary>
@@ -603,8 +613,12 @@ namespace MP3_Rating_Friend
             byte[] tag = new byte[] { Convert.ToByte(rating), 0, 0, 0 };
             fieldInfo.Add(data);
             fieldInfo.Add(tag);
-            // The row must already have at least indexRating + 1 columns, or List indexing throws
-            // ArgumentOutOfRangeException.
+            // A row that ends before the rating column is padded with nulls up to it, as readData
+            // pads rows.
+            while (matrix[index + 2].Count <= indexRating)
+            {
+                matrix[index + 2].Add(null);
+            }
             matrix[index + 2][indexRating] = fieldInfo;
         }
 
@@ -625,7 +639,11 @@ namespace MP3_Rating_Friend
         /// </summary>
         public void Clear()
         {
-            matrix.Clear();
+            // The column record and the second dummy record (rows 0 and 1) stay.
+            if (matrix.Count > 2)
+            {
+                matrix.RemoveRange(2, matrix.Count - 2);
+            }
             Count = 0;
         }
     }

@@ -50,6 +50,41 @@ namespace MP3_Rating_Friend.Tests
         }
 
         [Fact]
+        public void setRatingStoresTheRatingOfARecordThatEndsBeforeTheRatingColumn()
+        {
+            string folder = SampleLibrary.copy();
+            string dat = Path.Combine(folder, "main.dat");
+            // Moonlight's artist field starts at 631; a next-field link of 0 ends its record there,
+            // an item never rated or played
+            byte[] data = File.ReadAllBytes(dat);
+            Array.Clear(data, 631 + 6, 4);
+            File.WriteAllBytes(dat, data);
+
+            WinampDB winampDB = new WinampDB(folder);
+            Assert.Equal("", winampDB.getRating(2));
+            winampDB.setRating(2, 4);
+            winampDB.writeWinampDatabase();
+            Assert.Equal("Moonlight | C:\\Music\\Moonlight.mp3 | 4", items(new WinampDB(folder))[2]);
+        }
+
+        [Fact]
+        public void aMainIdxThatCannotBeOpenedLeavesMainDatAsItWas()
+        {
+            string folder = SampleLibrary.copy();
+            string dat = Path.Combine(folder, "main.dat");
+            byte[] data = File.ReadAllBytes(dat);
+            WinampDB winampDB = new WinampDB(folder);
+            winampDB.setRating(0, 1);
+            using (File.Open(Path.Combine(folder, "main.idx"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.StartsWith("File \"{0}\" could not be read in or also written for Winamp. - ", Assert.Throws<Exception>(() => winampDB.writeWinampDatabase()).Message);
+            }
+            // the data file was closed, so it opens without sharing
+            File.Open(dat, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            Assert.Equal(data, File.ReadAllBytes(dat));
+        }
+
+        [Fact]
         public void removeAtIsWrittenAndClearEmptiesTheLibrary()
         {
             string folder = SampleLibrary.copy();
@@ -67,6 +102,8 @@ namespace MP3_Rating_Friend.Tests
 
             winampDB.Clear();
             Assert.Equal(0, winampDB.Count);
+            winampDB.writeWinampDatabase();
+            Assert.Equal(0, new WinampDB(folder).Count);
         }
 
         [Fact]
