@@ -12,7 +12,7 @@ namespace TagLib.Mpeg4 {
 		/// <summary>
 		///    Contains the data value.
 		/// </summary>
-		private ByteVector data;
+		private ByteVector data = new ByteVector ();
 		#endregion
 		
 		#region Constructors
