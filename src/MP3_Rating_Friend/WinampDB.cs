@@ -105,13 +105,13 @@ namespace MP3_Rating_Friend
                 // pairs of 32-bit values (offset into Main.DAT, second value).
                 reader.ReadBytes(8); // skip ID (NDEINDEX)
                 
-                int indices_init = reader.ReadInt32();
+                int indices_count = reader.ReadInt32();
                 
                 reader.ReadUInt32(); // skip empty space;
 
                 // Only the first list of count entries is read. The by-filename list that follows
                 // it in the file is ignored, since writeWinampDatabase rebuilds it.
-                for (int i = 0; i < indices_init; i++)
+                for (int i = 0; i < indices_count; i++)
                 {
                     uint[] buffer = new uint[2];
                     buffer[0] = reader.ReadUInt32();  // read first entry of an index - position of database element
@@ -137,15 +137,15 @@ namespace MP3_Rating_Friend
         /// <returns>true if no exception was met</returns>
         public bool writeWinampDatabase()
         {
-            byte[] winampIDEdition = new byte[] { 78, 68, 69, 73, 78, 68, 69, 88 }; // "NDEINDEX"
-            byte[] winampTableEntry = new byte[] { 78, 68, 69, 84, 65, 66, 76, 69 }; // "NDETABLE"
+            byte[] winampIndexIdent = new byte[] { 78, 68, 69, 73, 78, 68, 69, 88 }; // "NDEINDEX"
+            byte[] winampTableIdent = new byte[] { 78, 68, 69, 84, 65, 66, 76, 69 }; // "NDETABLE"
 
             string filenameWinampDB = folderPathWinampDB + "\\main.dat";
             string filenameWinampIndex = folderPathWinampDB + "\\main.idx";
             
             bool success = false;
 
-            uint temp;
+            uint posRecord;
 
             // Main.DAT is emptied only once Main.IDX is open, so a Main.IDX that cannot be opened
             // leaves both files as they were.
@@ -168,7 +168,7 @@ namespace MP3_Rating_Friend
 
                 // Main.IDX as written: ident, count, 4 bytes, then two lists of count entries of 8
                 // bytes each, separated by 4 zero bytes.
-                writerIndicies.Write(winampIDEdition); // NDEINDEX (Ident), 1
+                writerIndicies.Write(winampIndexIdent); // NDEINDEX (Ident), 1
                 // The count includes the two dummy rows, matching the entries per list: two dummy
                 // entries plus one per remaining row. With 10 rows the count is 10 and each list
                 // takes 80 bytes.
@@ -178,29 +178,29 @@ namespace MP3_Rating_Friend
                 byte[] pointerSection = new byte[] {0xFF, 0, 0, 0 };
                 writerIndicies.Write(pointerSection);
                 // 4 header of Main.DAT
-                writerData.Write(winampTableEntry); 
+                writerData.Write(winampTableIdent); 
                 
                 // analayze all records within a database
                 for (int i = 0; i < matrix.Count; i++)
                 {
                     // Start offset of this record's first field, which is what the index entries
                     // point to.
-                    temp = Convert.ToUInt32(writerData.BaseStream.Position);
+                    posRecord = Convert.ToUInt32(writerData.BaseStream.Position);
                     
                     if (i == 0) // first dummy record
                     {
-                        indiciesByPositionOffset = temp;
+                        indiciesByPositionOffset = posRecord;
                         indiciesByPosition_reserved = i;
                     }
                     else if (i == 1) // second dummy record
                     {
-                        indiciesByFilenameOffset = temp;
+                        indiciesByFilenameOffset = posRecord;
                         indiciesByFilename_reserved = i;
                     }
                     else if (i > 1) // normal database record
                     {
                         // store in list indiciesByPosition
-                        indiciesByPosition.Add(new IndexDBElement(temp, (uint)i, interpRecord(matrix[i][this.indexFilename])));
+                        indiciesByPosition.Add(new IndexDBElement(posRecord, (uint)i, interpRecord(matrix[i][this.indexFilename])));
                     }
 
                     uint posLastField = 0;
@@ -313,13 +313,11 @@ namespace MP3_Rating_Friend
                 indiciesByFilename.Sort(new IndexDBElement.FilenameComparer());
 
                 // check with the metadata of every row where the row in list ordered by filename should be
-                uint row_bypos = 0, row_byfile = 0;
-                // The inner counter row_bypos is the position within indiciesByFilename, and
-                // row_byfile is the position within indiciesByPosition.
+                uint row_byfile = 0, row_bypos = 0;
                 bool positionfound = false;
                 foreach (IndexDBElement row_outer_bypos in indiciesByPosition)
                 {
-                    row_bypos = 0;
+                    row_byfile = 0;
                     positionfound = false;
                     foreach (IndexDBElement rows_byfile in indiciesByFilename)
                     {
@@ -329,17 +327,17 @@ namespace MP3_Rating_Friend
                         if (row_outer_bypos.getpos() == rows_byfile.getpos())
                         {
                             // note in list by position where the row should be in the list by filename
-                            row_outer_bypos.setindex(row_bypos + 2);
+                            row_outer_bypos.setindex(row_byfile + 2);
                             // note the same for the current row of the list by position
-                            indiciesByPosition[(int)row_byfile].setindex(row_bypos + 2);
+                            indiciesByPosition[(int)row_bypos].setindex(row_byfile + 2);
                             positionfound = true;
                             break;
                         }
-                        row_bypos++;
+                        row_byfile++;
                     }
-                    row_byfile++;
+                    row_bypos++;
                     // A missing match is only detected for the last element of indiciesByPosition.
-                    if (row_byfile == indiciesByPosition.Count && positionfound == false)
+                    if (row_bypos == indiciesByPosition.Count && positionfound == false)
                     {
                         throw new Exception(Properties.Resources.error);
                     }
@@ -517,31 +515,31 @@ namespace MP3_Rating_Friend
         /// <tr><td>12</td><td>a 4-byte header, followed by unicode text data.</td></tr>
         /// </table>
         /// </summary>
-        /// <param name="fieldTypes">The field of a media item containing entry[0] describing the format type and entry[1] containing the actual meta data.</param>
+        /// <param name="field">The field of a media item containing entry[0] describing the format type and entry[1] containing the actual meta data.</param>
         /// <returns></returns>
-        private string interpRecord(List<byte[]> fieldTypes)
+        private string interpRecord(List<byte[]> field)
         {
             byte[] temp;
             string output = "";
 
             // Null columns come from padding or from records that lack the field. getTitle,
             // getFilename and getRating return "" for them.
-            if (fieldTypes == null)
+            if (field == null)
             {
                 return "";
             }
 
-            switch (fieldTypes[0][0])
+            switch (field[0][0])
             {
                 // Data shorter than the 3-byte header makes the array size negative, and new
                 // byte[] then throws OverflowException.
                 case 0: {
 
                     // temporarily stores the metadata without the header
-                    temp = new byte[fieldTypes[1].Length - 3];
+                    temp = new byte[field[1].Length - 3];
 
                     // copy from position 3 until the end
-                    Array.Copy((Array)fieldTypes[1], 3, (Array)temp, 0, fieldTypes[1].Length - 3);
+                    Array.Copy((Array)field[1], 3, (Array)temp, 0, field[1].Length - 3);
 
                     output = Encoding.Default.GetString(temp); 
                     break; 
@@ -549,14 +547,14 @@ namespace MP3_Rating_Friend
                 case 3: // String Tag Data format
                 // Both types are decoded as UTF-16 little-endian after a 4-byte header.
                 case 12: {
-                    temp = new byte[fieldTypes[1].Length - 4];
-                    Array.Copy((Array)fieldTypes[1], 4, (Array)temp, 0, fieldTypes[1].Length - 4);
+                    temp = new byte[field[1].Length - 4];
+                    Array.Copy((Array)field[1], 4, (Array)temp, 0, field[1].Length - 4);
                     output = System.Text.Encoding.Unicode.GetString(temp);
                     break;
                 }
                 // Only the first 4 bytes are used, in machine byte order.
                 case 4: {
-                    output = BitConverter.ToInt32(fieldTypes[1],0).ToString();
+                    output = BitConverter.ToInt32(field[1],0).ToString();
                     break;
                 }
             }
@@ -607,12 +605,12 @@ namespace MP3_Rating_Friend
         public void setRating(int index, int rating)
         {
             List<byte[]> fieldInfo = new List<byte[]>();
-            byte[] data = new byte[] { 4 };
+            byte[] type = new byte[] { 4 };
             // Convert.ToByte throws OverflowException outside 0–255. Rating 3 gives bytes 3,0,0,0,
             // which interpRecord reads back as "3".
-            byte[] tag = new byte[] { Convert.ToByte(rating), 0, 0, 0 };
+            byte[] data = new byte[] { Convert.ToByte(rating), 0, 0, 0 };
+            fieldInfo.Add(type);
             fieldInfo.Add(data);
-            fieldInfo.Add(tag);
             // A row that ends before the rating column is padded with nulls up to it, as readData
             // pads rows.
             while (matrix[index + 2].Count <= indexRating)
