@@ -172,7 +172,7 @@ namespace MP3_Rating_Friend
                 // The count includes the two dummy rows, matching the entries per list: two dummy
                 // entries plus one per remaining row. With 10 rows the count is 10 and each list
                 // takes 80 bytes.
-                writerIndicies.Write((int)matrix.Count); // Index count, 2
+                writerIndicies.Write(matrix.Count); // Index count, 2
 
                 // 3
                 byte[] pointerSection = new byte[] {0xFF, 0, 0, 0 };
@@ -235,8 +235,6 @@ namespace MP3_Rating_Friend
                         {
                             if (matrix[i][j] != null)
                             {
-                                Convert.ToUInt32(writerData.BaseStream.Position);
-
                                 // 5.1  fieldindex : 0,1,2,3,...
                                 byte fieldindex = Convert.ToByte(j);
                                 // Each field gets a 14-byte header: column byte, type byte, 32-bit
@@ -245,7 +243,7 @@ namespace MP3_Rating_Friend
                                 writerData.Write(fieldindex);
 
                                 // 5.2 fieldType : types 0,3,4,12 seem to cover all necessary cases
-                                byte fieldType = Convert.ToByte(matrix[i][j][0][0]);
+                                byte fieldType = matrix[i][j][0][0];
                                 writerData.Write(fieldType);
 
                                 // 5.3 length of field data
@@ -293,7 +291,7 @@ namespace MP3_Rating_Friend
                                 long bkup_curpos = writerData.BaseStream.Position;
 
                                 // navigate to the next-field pointer of the last field
-                                writerData.BaseStream.Position = (UInt32)(posLastField + 6);
+                                writerData.BaseStream.Position = posLastField + 6;
                                 // write NULL to terminate navigation
                                 writerData.Write(0); 
 
@@ -539,7 +537,7 @@ namespace MP3_Rating_Friend
                     temp = new byte[field[1].Length - 3];
 
                     // copy from position 3 until the end
-                    Array.Copy((Array)field[1], 3, (Array)temp, 0, field[1].Length - 3);
+                    Array.Copy(field[1], 3, temp, 0, field[1].Length - 3);
 
                     output = Encoding.Default.GetString(temp); 
                     break; 
@@ -548,7 +546,7 @@ namespace MP3_Rating_Friend
                 // Both types are decoded as UTF-16 little-endian after a 4-byte header.
                 case 12: {
                     temp = new byte[field[1].Length - 4];
-                    Array.Copy((Array)field[1], 4, (Array)temp, 0, field[1].Length - 4);
+                    Array.Copy(field[1], 4, temp, 0, field[1].Length - 4);
                     output = System.Text.Encoding.Unicode.GetString(temp);
                     break;
                 }

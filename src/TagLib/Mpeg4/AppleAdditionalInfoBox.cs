@@ -38,7 +38,7 @@ namespace TagLib.Mpeg4 {
 		{
 			// Reads the rest of the box after the header and version/flags, so Data excludes both,
 			// as the Data remarks state.
-			Data = file.ReadBlock ((int) DataSize );
+			Data = file.ReadBlock (DataSize);
 		}
 
 		/// <summary>
